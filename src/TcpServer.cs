@@ -51,7 +51,17 @@ namespace brirelio.Next.Net.Socket
             while (!_ct.IsCancellationRequested)
             {
                 DebugHelper.WriteLine("Waiting for TCP client...");
-                TcpClient client = await _listener.AcceptTcpClientAsync();
+                TcpClient client;
+                try
+                {
+                    client = await _listener.AcceptTcpClientAsync();
+                }
+                catch (SocketException) when (!_ct.IsCancellationRequested)
+                {
+                    // A client that fails while being accepted does not stop the server; only
+                    // Stop ends this loop.
+                    continue;
+                }
 
                 // Cancellation may have been requested while waiting, so a client accepted then is
                 // closed rather than handed to the handler.
