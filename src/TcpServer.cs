@@ -58,8 +58,7 @@ namespace brirelio.Next.Net.Socket
                 }
                 catch (SocketException) when (!_ct.IsCancellationRequested)
                 {
-                    // A client that fails while being accepted does not stop the server; only
-                    // Stop ends this loop.
+                    // A client that fails while being accepted does not stop the server.
                     continue;
                 }
 
